@@ -116,10 +116,4 @@ namespace Brarovo.Front.Api.BoiteNoire
         #endregion
 
     }
-
-    public enum ReportTypes 
-    {
-        X,
-        Z
-    }
 }

@@ -212,7 +212,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 
             // Any value other than X or x, including an empty one, becomes Z.
             dataSet.ReportType = result[2].Equals("X", StringComparison.InvariantCultureIgnoreCase) ?
-                BoiteNoire.ReportTypes.X : BoiteNoire.ReportTypes.Z;
+                global::Brarovo.Front.Api.BoiteNoire.ReportTypes.X : global::Brarovo.Front.Api.BoiteNoire.ReportTypes.Z;
             dataSet.ZReportNumber = result[3];
             dataSet.FiscalModuleProductionNumber = result[4];
             // Fields five and six of the header are not read.

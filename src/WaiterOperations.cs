@@ -206,10 +206,9 @@ namespace Brarovo.Front.Api.BoiteNoire
 
             foreach (var order in PluginContext.Operations.GetOrders(false, false))
             {
-                // This ends the whole loop, not just the current order, so orders after the first
-                // one changed by another terminal are never sent.
+                // Orders changed by another terminal are skipped; that terminal sends them.
                 if (order.LastChangedByOtherTerminal())
-                    return;
+                    continue;
 
                 var maintenance = new Contracts.OrderChangedData(order, currentLoggedWaiter, false);
                 ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", maintenance);

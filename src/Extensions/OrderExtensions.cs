@@ -26,10 +26,9 @@ namespace Brarovo.Front.Api.BoiteNoire.Extensions
             if (order == null)
                 throw new ArgumentNullException(nameof(order));
 
-            // Throws when the order has no tables, despite the OrDefault name; only the first
-            // table's section is used.
-            var firstTable = order.Tables[0];
-            return firstTable.RestaurantSection;
+            // Null when the order has no tables; only the first table's section is used.
+            var firstTable = order.Tables.FirstOrDefault();
+            return firstTable?.RestaurantSection;
         }
 
         public static string GetTableNumbers(this IOrder order)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brarovo.Front.Api.BoiteNoire.Contracts;
+using static Brarovo.Front.Api.BoiteNoire.Contracts;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Security;
 
