@@ -36,12 +36,24 @@ namespace Example
             + "add ORDER CODE NAME QUANTITY PRICE TAX | remove ORDER CODE | leave | move ORDER TABLE | bill ORDER | delete ORDER | "
             + "main pay ORDER ID[:SUM]... [refund] [prepay] | main payin|payout SUM | main x|z | fdm off|on | wait SECONDS | quit";
 
-        public ExampleHost(string runDirectory, bool echo)
+        /// <summary>
+        /// Starts the main terminal, its device (unless startDevice is false) and then the waiter terminal.
+        /// </summary>
+        public ExampleHost(string runDirectory, bool echo, bool startDevice = true)
         {
             Restaurant = new Restaurant(Path.GetFullPath(runDirectory)) { Echo = echo };
-            Restaurant.Start(typeof(BoiteNoirePlugin).AssemblyQualifiedName);
-            // The front's licence check refused the factory: this does what the front does after a granted registration.
-            Device = Restaurant.Main.Create<MainDevice>();
+            var pluginType = typeof(BoiteNoirePlugin).AssemblyQualifiedName;
+            Device = Restaurant.StartTerminal(Restaurant.Group.Terminals[0], pluginType).Create<MainDevice>();
+            if (startDevice)
+                StartDevice();
+            Restaurant.StartTerminal(Restaurant.Group.Terminals[1], pluginType);
+        }
+
+        /// <summary>
+        /// The front's licence check refused the factory: this does what the front does after a granted registration.
+        /// </summary>
+        public void StartDevice()
+        {
             Device.Start("BNS0012345", "fdm-key", "pass-phrase", "en", "fr-BE");
         }
 

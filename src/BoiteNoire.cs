@@ -274,6 +274,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 					var posEvent = new PosEvent { IsProForma = true, OperatorId = user.GetSocialNumber(), TransactionNumber = TakeDocumentNumber() };
 					posEvent.Products.AddRange(changedLines.Select(change => CreateProductLine(change.line.ProductCode, change.line.Name, change.quantity,
 						change.line.Price, order.Items.OfType<IOrderProductItem>().FirstOrDefault(item => item.Product.Number == change.line.ProductCode)?.Product.TaxId)));
+					PluginContext.Log.Info($"Order #{order.Number}: {changedLines.Count} changed line(s) registered as a pro forma");
 					Send(posEvent, pe => fdm.Sign(pe));
 				}
 				storage.UpdateOrder(order.Id, decomposedOrder, isDeleting ? OrderStateEntityItem.OrderState.Finished : OrderStateEntityItem.OrderState.Open);

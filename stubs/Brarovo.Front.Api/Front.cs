@@ -44,22 +44,21 @@ namespace Brarovo.Front.Api.Host
         public TerminalsGroup Group { get; }
         public RestaurantInfo Info { get; } = new RestaurantInfo { Name = "Le Petit Bistro", TaxId = "BE0123456749", Address = "Rue Haute 1, 1000 Bruxelles" };
         public Section Hall { get; } = new Section { Name = "Hall" };
-        public TerminalAgent Main => agents[0];
-        public TerminalAgent Waiter => agents[1];
+        public TerminalAgent Main => agents.First(agent => agent.Terminal.Equals(Group.Terminals[0]));
+        public TerminalAgent Waiter => agents.First(agent => agent.Terminal.Equals(Group.Terminals[1]));
         public bool Echo { get; set; } = true;
 
         public override object InitializeLifetimeService() => null;
 
-        /// <summary>Starts every terminal, main first, each loading the plug-in as the front does.</summary>
-        public void Start(string pluginTypeName)
+        /// <summary>Starts the terminal in a domain of its own, loading the plug-in as the front does.</summary>
+        public TerminalAgent StartTerminal(Terminal terminal, string pluginTypeName)
         {
-            foreach (var terminal in Group.Terminals)
-            {
-                var domain = AppDomain.CreateDomain(terminal.Name, null, AppDomain.CurrentDomain.SetupInformation);
-                var agent = (TerminalAgent)domain.CreateInstanceAndUnwrap(typeof(TerminalAgent).Assembly.FullName, typeof(TerminalAgent).FullName);
+            var domain = AppDomain.CreateDomain(terminal.Name, null, AppDomain.CurrentDomain.SetupInformation);
+            var agent = (TerminalAgent)domain.CreateInstanceAndUnwrap(typeof(TerminalAgent).Assembly.FullName, typeof(TerminalAgent).FullName);
+            lock (sync)
                 agents.Add(agent);
-                agent.Start(this, terminal, pluginTypeName);
-            }
+            agent.Start(this, terminal, pluginTypeName);
+            return agent;
         }
 
         public void Stop()
@@ -143,7 +142,7 @@ namespace Brarovo.Front.Api.Host
                 order.LastChangedTerminalId = terminalId;
                 orders[order.Id] = order;
             }
-            foreach (var agent in agents)
+            foreach (var agent in agents.ToList())
                 agent.NotifyOrderChanged(order, eventType);
         }
 
@@ -185,6 +184,7 @@ namespace Brarovo.Front.Api.Host
         private readonly Hook<Guid, BillCheque> billChequePrinting = new Hook<Guid, BillCheque>();
         private Restaurant restaurant;
         private Terminal terminal;
+        public Terminal Terminal => terminal;
         private IDisposable plugin;
         private int moduleId;
         private Guid? editedOrderId;
@@ -200,6 +200,7 @@ namespace Brarovo.Front.Api.Host
         public override object InitializeLifetimeService() => null;
 
         public T Create<T>() where T : MarshalByRefObject, new() => new T();
+        public void Execute(Action action) => action();
 
         public void Start(Restaurant restaurant, Terminal terminal, string pluginTypeName)
         {
@@ -507,7 +508,7 @@ namespace Brarovo.Front.Api.Host
                 case "pair":
                     var left = (string)element.Attribute("left");
                     var right = (string)element.Attribute("right");
-                    return new[] { left + right.PadLeft(Math.Max(1, Width - left.Length)) };
+                    return new[] { left + (" " + right).PadLeft(Width - left.Length) };
                 case "line":
                     return new[] { new string('-', Width) };
                 case "np":

@@ -27,7 +27,8 @@ namespace FDM.Client
         /// <summary>Switched off, the device answers no call.</summary>
         public bool IsOn { get; set; } = true;
         public string SerialNumber { get; } = "BFM0100000" + 1;
-        public List<object> Recorded { get; } = new List<object>();
+        /// <summary>Every event the device accepted, in turn: signed POS events, drawer and clock events.</summary>
+        public List<object> Received { get; } = new List<object>();
 
         private void CheckOn()
         {
@@ -74,6 +75,7 @@ namespace FDM.Client
                     result.VatSplits.Sum(split => split.TaxableAmount + split.VATAmount).ToString(CultureInfo.InvariantCulture));
                 result.Signature.Signature = Hex(new HMACSHA1(Encoding.UTF8.GetBytes(client.FdmKey + client.PassPhrase)).ComputeHash(Encoding.UTF8.GetBytes(signed)));
                 journal.Add((posEvent, result));
+                Received.Add(posEvent);
                 return result;
             }
         }
@@ -83,7 +85,7 @@ namespace FDM.Client
             lock (sync)
             {
                 CheckOn();
-                Recorded.Add(drawerOrClockEvent);
+                Received.Add(drawerOrClockEvent);
             }
         }
 
