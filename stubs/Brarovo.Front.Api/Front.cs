@@ -53,7 +53,9 @@ namespace Brarovo.Front.Api.Host
         /// <summary>Starts the terminal in a domain of its own, loading the plug-in as the front does.</summary>
         public TerminalAgent StartTerminal(Terminal terminal, string pluginTypeName)
         {
-            var domain = AppDomain.CreateDomain(terminal.Name, null, AppDomain.CurrentDomain.SetupInformation);
+            var setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ApplicationBase = Path.GetDirectoryName(new Uri(typeof(Restaurant).Assembly.CodeBase).LocalPath);
+            var domain = AppDomain.CreateDomain(terminal.Name, null, setup);
             var agent = (TerminalAgent)domain.CreateInstanceAndUnwrap(typeof(TerminalAgent).Assembly.FullName, typeof(TerminalAgent).FullName);
             lock (sync)
                 agents.Add(agent);
@@ -200,7 +202,7 @@ namespace Brarovo.Front.Api.Host
         public override object InitializeLifetimeService() => null;
 
         public T Create<T>() where T : MarshalByRefObject, new() => new T();
-        public void Execute(Action action) => action();
+        public T Execute<T>(Func<T> function) => function();
 
         public void Start(Restaurant restaurant, Terminal terminal, string pluginTypeName)
         {
@@ -390,7 +392,14 @@ namespace Brarovo.Front.Api.Host
 
         public void NotifyOrderChanged(Order order, EntityEventType eventType)
         {
-            orderChanged.OnNext(new EntityChangedEventArgs<IOrder>(order, eventType));
+            try
+            {
+                orderChanged.OnNext(new EntityChangedEventArgs<IOrder>(order, eventType));
+            }
+            catch (Exception exception)
+            {
+                Error("A plug-in failed on an order change", exception);
+            }
         }
 
         #endregion
