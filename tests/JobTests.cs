@@ -164,6 +164,9 @@ namespace Tests
                 var refund = front.Do("main pay 1 4 refund");
                 Assert.Contains("main> | REFUND", refund);
                 Assert.Contains("main> |Ticket counter 1/4 NR", refund);
+
+                // A delivery order has no table to take a section from.
+                Assert.Contains("main> | VAT RECEIPT", front.Do("main delivery", "main add 3 P2 Pasta 1 14 B", "main pay 3 1"));
             }
         }
 
@@ -270,7 +273,7 @@ namespace Tests
                 Assert.DoesNotContain("VAT RECEIPT", offline);
                 Assert.Equal(new[] { front.Restaurant.Group.Terminals[1].Id }, front.OnMain(() => Storage.GetBlockedTerminalsList()));
 
-                var back = front.Do("fdm on", "wait 7");
+                var back = front.Do("fdm on", "wait 8");
                 Assert.Contains("main> | VAT RECEIPT", back);
                 Assert.Contains("main> SCREEN UNBLOCKED", back);
                 Assert.Contains("waiter> SCREEN UNBLOCKED", back);
@@ -286,7 +289,7 @@ namespace Tests
             using (var front = new Front())
             {
                 front.Do(Marc, Anna, "main order 3", "main add 1 S1 Soup 1 6.40 C", "fdm off", "main payin 5", "waiter session open",
-                    "main add 1 B1 Beer 1 3.20 A", "main pay 1 1", "fdm on", "wait 4");
+                    "main add 1 B1 Beer 1 3.20 A", "main pay 1 1", "fdm on", "wait 5");
                 Assert.Equal("drawer 85073003328 5.00", front.OnMain(() => Received(-4)));
                 Assert.Equal("clock 90020212372 True", front.OnMain(() => Received(-3)));
                 Assert.Equal("pro forma 85073003328 B1 1 3.20 A", front.OnMain(() => Received(-2)));
@@ -309,7 +312,7 @@ namespace Tests
                 Assert.Contains("waiter> SCREEN BLOCKED: ", output);
                 Assert.DoesNotContain("SCREEN UNBLOCKED", output);
                 Assert.True(front.OnMain(() => Storage.ContainsCachedOperations()));
-                var sent = front.Do(Marc, "wait 4", "main order 3", "main add 1 S1 Soup 1 6.40 C", "main pay 1 1");
+                var sent = front.Do(Marc, "wait 5", "main order 3", "main add 1 S1 Soup 1 6.40 C", "main pay 1 1");
                 Assert.Contains("main> SCREEN UNBLOCKED", sent);
                 Assert.Contains("main> |Transaction 4", sent);
                 Assert.Equal("drawer 85073003328 7.00", front.OnMain(() => Received(-3)));
