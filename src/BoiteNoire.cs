@@ -86,7 +86,11 @@ namespace Brarovo.Front.Api.BoiteNoire
 			RegisterOperation<Contracts.OrderChangedData, byte[]>(Contracts.OnOrderChanged,
 				data => Done(() => RegisterOrderChange(data.Order, data.User, data.IsDeleting)));
 			RegisterOperation<Contracts.OrderEditSessionData, byte[]>(Contracts.SendOrderEditSession,
-				data => Done(() => data.States.Skip(data.States.Count - 1).ForEach(order => RegisterOrderChange(order, data.User, false))));
+				data => Done(() =>
+				{
+					if (data.States.Any())
+						RegisterOrderChange(data.States.Last(), data.User, false);
+				}));
 			RegisterOperation<Guid, string>(Contracts.GetBillChequeData, orderId =>
 			{
 				var data = TryGetBillChequeData(orderId);

@@ -525,8 +525,6 @@ namespace Brarovo.Front.Api.Host
                 case "table":
                     var cells = element.Element("cells").Elements().Select(cell => cell.Value).ToList();
                     return new[] { cells[0].PadRight(8) + string.Concat(cells.Skip(1).Select(cell => cell.PadLeft((Width - 8) / 3))) };
-                case "justify":
-                    return element.HasElements ? element.Elements().SelectMany(Render) : new[] { element.Value };
                 default:
                     return element.HasElements ? element.Elements().SelectMany(Render) : new[] { element.Value };
             }
