@@ -18,6 +18,7 @@ namespace Brarovo.Front.Api.BoiteNoire
         private readonly Func<Guid, BillChequeData> tryGetBillChequeData;
         private readonly IDisposable subscription;
         private BillChequeData cachedBillChequeData;
+        private Guid cachedOrderId;
 
         public BillChequePrintingHandler(Func<Guid, BillChequeData> tryGetBillChequeData)
         {
@@ -58,6 +59,7 @@ namespace Brarovo.Front.Api.BoiteNoire
             }
 
             cachedBillChequeData = data;
+            cachedOrderId = x.Item1.Id;
         }
 
         private Data.Cheques.BillCheque OnBillChequePrinting(Guid orderId)
@@ -93,9 +95,9 @@ namespace Brarovo.Front.Api.BoiteNoire
 
         private BillChequeData TryGetCachedOrNewBillChequeData(Guid orderId)
         {
-            // The cached value is used once and then cleared, so a reprint fetches fresh data
-            // through the delegate.
-            if (cachedBillChequeData != null)
+            // The cached value is used once, for the order it was fetched for, and then cleared,
+            // so a reprint or another order's bill fetches fresh data through the delegate.
+            if (cachedBillChequeData != null && cachedOrderId == orderId)
             {
                 var data = cachedBillChequeData;
                 cachedBillChequeData = null;

@@ -182,9 +182,8 @@ namespace Brarovo.Front.Api.BoiteNoire
         }
 
         /// <summary>
-        /// Snapshots of non-delivery orders taken before deletion, keyed by order id.
-        /// Dictionary.Add throws if the same id is added twice before the Deleted update removes
-        /// it.
+        /// Snapshots of non-delivery orders taken before deletion, keyed by order id. A deletion
+        /// tried again after a cancelled one replaces the snapshot.
         /// </summary>
         private readonly Dictionary<Guid, IOrder> preDeleteOrdersList = new Dictionary<Guid, IOrder>();
 
@@ -197,7 +196,7 @@ namespace Brarovo.Front.Api.BoiteNoire
             if (order is IDeliveryOrder)
                 ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", new Contracts.OrderChangedData(order, currentLoggedWaiter, false));
             else
-                preDeleteOrdersList.Add(order.Id, order);
+                preDeleteOrdersList[order.Id] = order;
         }
 
         private void ProcessUnsentOrdersOnLoad()

@@ -19,6 +19,8 @@ namespace Tests
         private const string Marc = "main login 1 Marc 85073003328";
         private const string Anna = "waiter login 2 Anna 90020212372";
 
+        private static bool deletionRefused;
+
         internal static IOrder Order(int number) => TerminalAgent.Current.GetOrders(true, true).Single(order => order.Number == number);
 
         internal static OrderStorage Storage => new OrderStorage();
@@ -99,6 +101,13 @@ namespace Tests
                 // Changes on the main terminal itself.
                 Assert.Contains("main> [info] Order #2: 1 changed line(s) registered", front.Do("main order 3", "main add 2 S1 Soup 1 6.40 C"));
 
+                // A deletion refused by another plug-in can be tried again.
+                front.Restaurant.Waiter.Execute(() => Brarovo.Front.Api.PluginContext.Notifications.BeforeDeleteOrder.Subscribe(_ =>
+                {
+                    if (deletionRefused = !deletionRefused)
+                        throw new OperationCanceledException("refused");
+                }) != null);
+                Assert.Throws<OperationCanceledException>(() => front.Do("waiter delete 1"));
                 Assert.Contains("main> [info] Order #1: 1 changed line(s) registered", front.Do("waiter delete 1"));
                 Assert.Equal("pro forma 90020212372 P1 -2 -25.00 B", front.OnMain(() => Received(-1)));
                 Assert.Equal("Finished: |Open: S1 1", front.OnMain(() => State(1) + "|" + State(2)));
@@ -138,6 +147,14 @@ namespace Tests
                 Assert.Contains("waiter> BILL CANCELLED: ", cancelled);
                 Assert.Contains("main> BILL CANCELLED: ", cancelled);
                 Assert.DoesNotContain("BILL #1", cancelled);
+
+                // Another plug-in refuses the bill after the check: a reprint of another order gets that order's data.
+                front.OnMain(() => Brarovo.Front.Api.PluginContext.Notifications.BeforeOrderBill.Subscribe(bill => throw new OperationCanceledException("refused")) != null);
+                front.Do("fdm on", "main order 3", "main add 2 S1 Soup 1 6.40 C", "main bill 1");
+                front.Restaurant.Main.Bill(2, check: false);
+                var reprint = front.Do();
+                Assert.Contains("main> |1 x Soup 6.40 C", reprint);
+                Assert.DoesNotContain("Pizza", reprint);
             }
         }
 

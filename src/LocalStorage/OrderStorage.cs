@@ -586,7 +586,7 @@ namespace Brarovo.Front.Api.BoiteNoire.LocalStorage
             {
                 // NText columns are added as nullable with no default; every other type gets NOT
                 // NULL plus the listed default, so existing rows get a value.
-                context.ExecuteCommand("ALTER TABLE Orders ADD COLUMN [" + columnName + "] " + sqlType.ToString() + (sqlType == SqlDbType.NText ? string.Empty : "NOT NULL DEFAULT " + defaultValue));
+                context.ExecuteCommand("ALTER TABLE Orders ADD [" + columnName + "] " + sqlType.ToString() + (sqlType == SqlDbType.NText ? string.Empty : " NOT NULL DEFAULT " + defaultValue));
             }
         }
 

@@ -296,12 +296,14 @@ namespace Brarovo.Front.Api.Host
             restaurant.SaveOrder(order, terminal.Id, EntityEventType.Updated);
         }
 
-        public void Bill(int orderNumber)
+        /// <summary>Prints the order's bill; without the check (a reprint) the before-bill notification is not raised.</summary>
+        public void Bill(int orderNumber, bool check = true)
         {
             var order = GetOrder(orderNumber);
             try
             {
-                beforeOrderBill.OnNext((order, CurrentUser, this, null));
+                if (check)
+                    beforeOrderBill.OnNext((order, CurrentUser, this, null));
             }
             catch (OperationCanceledException exception)
             {
