@@ -88,10 +88,9 @@ namespace Brarovo.Front.Api.BoiteNoire
 
         private static void ParseDataSetLine(string line, DataRecord dataSet, CultureInfo parseCulture)
         {
-            // A line shorter than five characters throws ArgumentOutOfRangeException here. Parse
-            // errors in the handlers below are not caught either, so one bad line aborts the whole
-            // report.
-            if (!(line.Substring(4, Separator.Length) == Separator &&
+            // A line too short for a type and separator is skipped. Parse errors in the handlers
+            // below are not caught, so one bad line aborts the whole report.
+            if (line.Length < 4 + Separator.Length || !(line.Substring(4, Separator.Length) == Separator &&
                 DataSetParsers.ContainsKey(line.Substring(0, 4))))
                 return;
 

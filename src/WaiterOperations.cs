@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Runtime.Remoting;
+using System.Threading;
 using System.Threading.Tasks;
 using Brarovo.Front.Api.BoiteNoire.Extensions;
 using Brarovo.Front.Api.BoiteNoire.FrontBlocker;
@@ -123,8 +124,11 @@ namespace Brarovo.Front.Api.BoiteNoire
                 {
                     PluginContext.Log.Info("Waiting for delayed changes for the delivery...");
                     // Delivery edits can arrive after the screen has been left. This blocks the UI
-                    // thread for up to 300 ms to catch one late change before the session is sent.
-                    var result = PluginContext.Notifications.OrderChanged.Where(e => e.Entity.Id == currentOrderChanges?.OrderId).Take(1).ToTask().Wait(TimeSpan.FromMilliseconds(300));
+                    // thread for up to 300 ms to catch one late change before the session is sent;
+                    // the wait's subscription is then cancelled.
+                    var cancellation = new CancellationTokenSource();
+                    var result = PluginContext.Notifications.OrderChanged.Where(e => e.Entity.Id == currentOrderChanges?.OrderId).Take(1).ToTask(cancellation.Token).Wait(TimeSpan.FromMilliseconds(300));
+                    cancellation.Cancel();
                     PluginContext.Log.Info(result ? "Received delayed changes for the delivery" : "Stop waiting for delayed changes (timeout)");
                 }
 
@@ -145,10 +149,14 @@ namespace Brarovo.Front.Api.BoiteNoire
             if (e.Entity.LastChangedByOtherTerminal())
                 return;
 
-            // A newly created order replaces the current collector without completing the old one
-            // first.
+            // A newly created order replaces the current collector; another order's edit session is
+            // completed first.
             if (e.EventType == EntityEventType.Created)
+            {
+                if (currentOrderChanges?.OrderId != e.Entity.Id)
+                    currentOrderChanges?.OnComplete(SendOrderEditSession);
                 currentOrderChanges = new OrderChangesCollector(e.Entity, currentLoggedWaiter, true);
+            }
             
             currentOrderChanges?.OnNext(e.Entity);
 

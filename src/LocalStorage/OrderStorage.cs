@@ -82,8 +82,8 @@ namespace Brarovo.Front.Api.BoiteNoire.LocalStorage
             unchecked
             {
                 var hashCode = this.BraratroOrderId.GetHashCode();
-                hashCode = (hashCode * 397) ^ (this.Sales != null ? this.Sales.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (this.Payments != null ? this.Payments.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (this.Sales != null ? this.Sales.Aggregate(0, (hash, line) => (hash * 397) ^ line.GetHashCode()) : 0);
+                hashCode = (hashCode * 397) ^ (this.Payments != null ? this.Payments.Aggregate(0, (hash, line) => (hash * 397) ^ line.GetHashCode()) : 0);
                 hashCode = (hashCode * 397) ^ TotalSum.GetHashCode();
                 return hashCode;
             }
