@@ -125,13 +125,13 @@ namespace Brarovo.Front.Api.BoiteNoire
         {
             // The line is added before its fields are parsed, so if a parse throws, a partly
             // filled entry stays in the list.
-            var line1 = new PaymentRecord.PaymentLine();
-            dataSet.Payments.PaymentLines.Add(line1);
+            var paymentLine = new PaymentRecord.PaymentLine();
+            dataSet.Payments.PaymentLines.Add(paymentLine);
             var result = line.Split(new[] { Separator }, StringSplitOptions.None);
 
-            line1.Id = result[1];
-            line1.Name = result[2];
-            line1.Amount = decimal.Parse(result[3], parseCulture);
+            paymentLine.Id = result[1];
+            paymentLine.Name = result[2];
+            paymentLine.Amount = decimal.Parse(result[3], parseCulture);
         }
 
         private static void ParsePaymentTotals(string line, DataRecord dataSet, CultureInfo parseCulture)
@@ -153,15 +153,15 @@ namespace Brarovo.Front.Api.BoiteNoire
 
         private static void ParseVatLine(string line, DataRecord dataSet, CultureInfo parseCulture)
         {
-            var line1 = new VatRecord.VatLine();
-            dataSet.VatRecords.VatLines.Add(line1);
+            var vatLine = new VatRecord.VatLine();
+            dataSet.VatRecords.VatLines.Add(vatLine);
             var result = line.Split(new[] { Separator }, StringSplitOptions.None);
 
-            line1.VatRate = result[1];
-            line1.TaxableSalesAmount = decimal.Parse(result[2], parseCulture);
-            line1.TaxableRefundsAmount = decimal.Parse(result[3], parseCulture);
-            line1.VatAmount = decimal.Parse(result[4], parseCulture);
-            line1.TotalTaxableAmount = decimal.Parse(result[5], parseCulture);
+            vatLine.VatRate = result[1];
+            vatLine.TaxableSalesAmount = decimal.Parse(result[2], parseCulture);
+            vatLine.TaxableRefundsAmount = decimal.Parse(result[3], parseCulture);
+            vatLine.VatAmount = decimal.Parse(result[4], parseCulture);
+            vatLine.TotalTaxableAmount = decimal.Parse(result[5], parseCulture);
         }
 
         private static void ParseVatTotals(string line, DataRecord dataSet, CultureInfo parseCulture)
@@ -171,8 +171,7 @@ namespace Brarovo.Front.Api.BoiteNoire
             dataSet.VatRecords.TotalTitle = result[1];
             dataSet.VatRecords.TotalTaxableSalesAmount = decimal.Parse(result[2], parseCulture);
             dataSet.VatRecords.TotalTaxableRefundsAmount = decimal.Parse(result[3], parseCulture);
-            dataSet.VatRecords.TotalVatAmount = decimal.Parse(result[4], parseCulture); ;
-            dataSet.VatRecords.TotalVatAmount = decimal.Parse(result[4], parseCulture); ;
+            dataSet.VatRecords.TotalVatAmount = decimal.Parse(result[4], parseCulture);
             dataSet.VatRecords.TotalTaxableAmount = decimal.Parse(result[5], parseCulture);
         }
 

@@ -34,8 +34,8 @@ namespace Brarovo.Front.Api.BoiteNoire.Helpers
 
       // Example: cash 12.37 gives 12.35 and a remainder of 0.02, so the result is -0.02; with
       // 12.38 the remainder 0.03 gives +0.02 and a total of 12.40.
-      var tens = decimal.Floor(cash / 0.05m) * 0.05m;
-      var remainder = cash - tens;
+      var roundedDown = decimal.Floor(cash / CashSumMultiplicityStep) * CashSumMultiplicityStep;
+      var remainder = cash - roundedDown;
       switch (remainder)
       {
         case 0.01m:
@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.BoiteNoire.Helpers
 
         case 0.03m:
         case 0.04m:
-          return 0.05m - remainder;
+          return CashSumMultiplicityStep - remainder;
 
         default:
           return 0;
