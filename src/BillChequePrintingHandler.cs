@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Disposables;
 using System.Xml.Linq;
-using FDM.Client;
 using Brarovo.Front.Api.BoiteNoire.Extensions;
 using Brarovo.Front.Api.BoiteNoire.LocalStorage;
 using Brarovo.Front.Api.BoiteNoire.Resources;
@@ -30,7 +29,7 @@ namespace Brarovo.Front.Api.BoiteNoire
             this.tryGetBillChequeData = tryGetBillChequeData;
 
             var disposable = new CompositeDisposable();
-            disposable.Add(PluginContext.Notifications.BillChequePrinting.Subscribe((Func<Guid, Data.Cheques.BillCheque>)OnBillChequePrinting));
+            disposable.Add(PluginContext.Notifications.BillChequePrinting.Subscribe(OnBillChequePrinting));
             disposable.Add(PluginContext.Notifications.BeforeOrderBill.Subscribe(OnBeforeOrderBill));
             subscription = disposable;
         }
@@ -83,10 +82,7 @@ namespace Brarovo.Front.Api.BoiteNoire
             }
 
             var section = order.GetFirstSectionOrDefault();
-            PosEvent posEvent = billChequeData.PosEvent;
-            string name = order.Waiter?.Name;
-            Guid? sectionId = section?.Id;
-            var receiptDocElements = PrintDocumentGenerator.GenerateReceiptDocElements(PrintDocumentGenerator.CreateChequeData(posEvent, name, sectionId), billChequeData.SignResult, billChequeData.PosInfo, false);
+            var receiptDocElements = PrintDocumentGenerator.GenerateReceiptDocElements(PrintDocumentGenerator.CreateChequeData(billChequeData.PosEvent, order.Waiter?.Name, section?.Id), billChequeData.SignResult, billChequeData.PosInfo, false);
             return new Data.Cheques.BillCheque
             {
                 BeforeHeader = new XElement("justify", receiptDocElements)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Front.Api.BoiteNoire.Helpers;
 using Brarovo.Front.Api.Data.Assortment;
-using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Organization.Sections;
 
@@ -18,7 +17,7 @@ namespace Brarovo.Front.Api.BoiteNoire.Extensions
 
             // True when this terminal's id differs from the terminal recorded as the last to
             // change the order.
-            return ((IEntity)RestaurantHelpers.Terminal).Id != order.LastChangedTerminalId;
+            return RestaurantHelpers.Terminal.Id != order.LastChangedTerminalId;
         }
 
         public static IRestaurantSection GetFirstSectionOrDefault(this IOrder order)
