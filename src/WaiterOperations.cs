@@ -30,12 +30,6 @@ namespace Brarovo.Front.Api.BoiteNoire
         #region Common
 
         /// <summary>
-        /// Passed with every external call to the main terminal, so both sides have to use the same
-        /// value for calls to line up.
-        /// </summary>
-        private const int ProtocolVersion = 21039918;
-
-        /// <summary>
         /// Disposed in reverse order of registration in Dispose.
         /// </summary>
         private readonly Stack<IDisposable> subscriptions = new Stack<IDisposable>();
@@ -73,9 +67,9 @@ namespace Brarovo.Front.Api.BoiteNoire
 
             subscriptions.Push(new BillChequePrintingHandler(orderId =>
             {
-                var r = ExecuteMainTerminalCall<Guid,string>("GetBillChequeData", orderId);
+                var billChequeDataJson = ExecuteMainTerminalCall<Guid,string>("GetBillChequeData", orderId);
 
-                return r is null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<BillChequeData>(r);
+                return billChequeDataJson is null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<BillChequeData>(billChequeDataJson);
             }));
 
             // The block screen is opened here only if the main terminal already reports an error
@@ -167,11 +161,11 @@ namespace Brarovo.Front.Api.BoiteNoire
                 // For deletions, the snapshot taken in BeforeDel is preferred over the entity,
                 // which is already in Deleted status. The entry is removed after sending so the
                 // dictionary does not keep growing.
-                var orderMn = preDeleteOrdersList.TryGetValue(e.Entity.Id, out var o)
-                    ? new Contracts.OrderChangedData(o, currentLoggedWaiter, true)
+                var orderChangedData = preDeleteOrdersList.TryGetValue(e.Entity.Id, out var snapshot)
+                    ? new Contracts.OrderChangedData(snapshot, currentLoggedWaiter, true)
                     : new Contracts.OrderChangedData(e.Entity, currentLoggedWaiter, true);
 
-                ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", orderMn);
+                ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", orderChangedData);
                 preDeleteOrdersList.Remove(e.Entity.Id);
             }
             else if (e.EventType == EntityEventType.Updated)
@@ -183,8 +177,8 @@ namespace Brarovo.Front.Api.BoiteNoire
                 {
                     PluginContext.Log.Info($"Waiter OrderChanged order transfer {e.Entity.Number}");
 
-                    var orderMn = new Contracts.OrderChangedData(e.Entity, currentLoggedWaiter, false);
-                    ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", orderMn);
+                    var orderChangedData = new Contracts.OrderChangedData(e.Entity, currentLoggedWaiter, false);
+                    ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", orderChangedData);
                 }
             }
         }
@@ -217,8 +211,8 @@ namespace Brarovo.Front.Api.BoiteNoire
                 if (order.LastChangedByOtherTerminal())
                     continue;
 
-                var maintenance = new Contracts.OrderChangedData(order, currentLoggedWaiter, false);
-                ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", maintenance);
+                var orderChangedData = new Contracts.OrderChangedData(order, currentLoggedWaiter, false);
+                ExecuteMainTerminalCall<Contracts.OrderChangedData, byte[]>("OnOrderChanged", orderChangedData);
             }
         }
 
@@ -306,7 +300,7 @@ namespace Brarovo.Front.Api.BoiteNoire
             {
                 var response = PluginContext.Operations
                     .CallExternalOperation<TRequest,TResponse>(
-                        ProtocolVersion, 
+                        BoiteNoirePlugin.ModuleId,
                         nameof(BoiteNoire),
                         operationName,
                         request,
