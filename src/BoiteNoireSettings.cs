@@ -142,7 +142,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 			Value = 21,
 			Label = LocalResources.VatASetting,
 			SettingKind = DeviceNumberSettingKind.PositiveOrZero,
-			MinValue = 00,
+			MinValue = 0,
 			MaxValue = 100
 		};
 
@@ -152,7 +152,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 			Value = 12,
 			Label = LocalResources.VatBSetting,
 			SettingKind = DeviceNumberSettingKind.PositiveOrZero,
-			MinValue = 00,
+			MinValue = 0,
 			MaxValue = 100
 		};
 
@@ -162,7 +162,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 			Value = 6,
 			Label = LocalResources.VatCSetting,
 			SettingKind = DeviceNumberSettingKind.PositiveOrZero,
-			MinValue = 00,
+			MinValue = 0,
 			MaxValue = 100
 		};
 
@@ -172,7 +172,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 			Value = 0,
 			Label = LocalResources.VatDSetting,
 			SettingKind = DeviceNumberSettingKind.PositiveOrZero,
-			MinValue = 00,
+			MinValue = 0,
 			MaxValue = 100
 		};
 

@@ -51,10 +51,10 @@ namespace Brarovo.Front.Api.BoiteNoire
 			// Popping disposes subscriptions in reverse order of registration.
 			while (subscriptions.Any())
 			{
-				IDisposable dispose = this.subscriptions.Pop();
+				IDisposable subscription = this.subscriptions.Pop();
 				try
 				{
-					dispose.Dispose();
+					subscription.Dispose();
 				}
 				catch (System.Runtime.Remoting.RemotingException)
 				{

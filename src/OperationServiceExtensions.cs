@@ -19,8 +19,7 @@ namespace Brarovo.Front.Api.BoiteNoire
 			{
 				// Authenticates as the plugin user with a fixed PIN; a failure is logged and
 				// rethrown to the caller.
-				var credentials = operationService.AuthenticateByPin(Pin);
-				return credentials;
+				return operationService.AuthenticateByPin(Pin);
 			}
 			catch (AuthenticationException)
 			{

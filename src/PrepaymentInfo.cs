@@ -16,10 +16,10 @@ namespace Brarovo.Front.Api.BoiteNoire
 		/// </summary>
 		public PrepaymentInfo() { }
 
-		public PrepaymentInfo(Guid prepaymentId, string procudtName, string prepaymentRegisterId) 
+		public PrepaymentInfo(Guid prepaymentId, string productName, string prepaymentRegisterId) 
 		{
 			PrepaymentId = prepaymentId;
-			ProductName = procudtName;
+			ProductName = productName;
 			PrepaymentRegisterId = prepaymentRegisterId;
 		}
 	}

@@ -415,11 +415,11 @@ namespace Brarovo.Front.Api.BoiteNoire.LocalStorage
             }
         }
 
-        public void UpdateClosingOrderState(Guid braratroOrderId, List<ExtendedPosEvent> pe)
+        public void UpdateClosingOrderState(Guid braratroOrderId, List<ExtendedPosEvent> closingEvents)
         {
             using (var context = GetDataContext())
             {
-                context.UpdateClosingOrderState(braratroOrderId, pe);
+                context.UpdateClosingOrderState(braratroOrderId, closingEvents);
             }
         }
 
@@ -534,10 +534,10 @@ namespace Brarovo.Front.Api.BoiteNoire.LocalStorage
         {
             using (var context = GetDataContext())
             {
-                var id = context.GetPrepaymentRegisterId(orderId);
+                var prepaymentItems = context.GetPrepaymentRegisterId(orderId);
                 // A null result from the context is passed on as null rather than as an empty
                 // list.
-                return id?.Select(prepaymentItem => new PrepaymentInfo(prepaymentItem.PrepaymentId, prepaymentItem.ProductName, prepaymentItem.PrepaymentRegisterId)).ToList();
+                return prepaymentItems?.Select(prepaymentItem => new PrepaymentInfo(prepaymentItem.PrepaymentId, prepaymentItem.ProductName, prepaymentItem.PrepaymentRegisterId)).ToList();
             }
         }
 

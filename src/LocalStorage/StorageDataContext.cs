@@ -162,18 +162,18 @@ namespace Brarovo.Front.Api.BoiteNoire.LocalStorage
     /// Upsert of the closing events for an order; passing null stores an empty string, which reads
     /// back as a null list.
     /// </summary>
-    public void UpdateClosingOrderState(Guid braratroOrderId, List<ExtendedPosEvent> pe)
+    public void UpdateClosingOrderState(Guid braratroOrderId, List<ExtendedPosEvent> closingEvents)
     {
       ExecuteDatabaseOperation(() =>
                                {
                                  if (!ClosingOrderState.Any(item => item.BraratroOrderId == braratroOrderId))
                                  {
-                                   var closingOrderStateItem = new ClosingOrderStateEntityItem(braratroOrderId, pe);
+                                   var closingOrderStateItem = new ClosingOrderStateEntityItem(braratroOrderId, closingEvents);
                                    ClosingOrderState.InsertOnSubmit(closingOrderStateItem);
                                  }
                                  else
                                  {
-                                   ClosingOrderState.First(item => item.BraratroOrderId == braratroOrderId).ClosingEvents = pe;
+                                   ClosingOrderState.First(item => item.BraratroOrderId == braratroOrderId).ClosingEvents = closingEvents;
                                  }
                                  SubmitChanges();
                                });
