@@ -12,7 +12,7 @@ namespace Brarovo.Front.Api.BoiteNoire.FrontBlocker
   /// </summary>
   public sealed class FrontBlocker
   {
-    private readonly TimeSpan retryTimer = TimeSpan.FromSeconds(3);
+    private readonly TimeSpan retryInterval = TimeSpan.FromSeconds(3);
     private readonly Func<bool> shouldBlock;
     private volatile int errorState;
     public bool ErrorState { get { return errorState == 1; } }
@@ -34,7 +34,7 @@ namespace Brarovo.Front.Api.BoiteNoire.FrontBlocker
       PluginContext.Log.Info("[FrontBlocker] OpenBlockScreen start");
 
       BlockScreenPluginHelpers.Block(LocalResources.ErrorMessageNoConnectionWithFdm);
-      var timer = new System.Timers.Timer { Interval = retryTimer.TotalMilliseconds, AutoReset = false };
+      var timer = new System.Timers.Timer { Interval = retryInterval.TotalMilliseconds, AutoReset = false };
       timer.Elapsed += (sender, args) =>
                        {
                          // If the check throws, the screen stays blocked and polling continues.
