@@ -210,19 +210,22 @@ namespace System.Data.SqlServerCe
     {
         public override object Invoke(object[] args)
         {
-            var start = ToDate(args[1]);
-            var end = ToDate(args[2]);
-            switch (((string)args[0]).ToUpperInvariant())
-            {
-                case "DAY": return (long)(end.Date - start.Date).TotalDays;
-                case "HOUR": return (long)(Trim(end, TimeSpan.TicksPerHour) - Trim(start, TimeSpan.TicksPerHour)).TotalHours;
-                case "MINUTE": return (long)(Trim(end, TimeSpan.TicksPerMinute) - Trim(start, TimeSpan.TicksPerMinute)).TotalMinutes;
-                case "SECOND": return (long)(Trim(end, TimeSpan.TicksPerSecond) - Trim(start, TimeSpan.TicksPerSecond)).TotalSeconds;
-                default: return (long)(Trim(end, TimeSpan.TicksPerMillisecond) - Trim(start, TimeSpan.TicksPerMillisecond)).TotalMilliseconds;
-            }
+            var unit = TicksPer(args[0]);
+            return ToDate(args[2]).Ticks / unit - ToDate(args[1]).Ticks / unit;
         }
 
-        private static DateTime Trim(DateTime date, long ticks) => new DateTime(date.Ticks - date.Ticks % ticks);
+        /// <summary>The length of a DAY, HOUR, MINUTE, SECOND or (any other word) MILLISECOND.</summary>
+        internal static long TicksPer(object unit)
+        {
+            switch (((string)unit).ToUpperInvariant())
+            {
+                case "DAY": return TimeSpan.TicksPerDay;
+                case "HOUR": return TimeSpan.TicksPerHour;
+                case "MINUTE": return TimeSpan.TicksPerMinute;
+                case "SECOND": return TimeSpan.TicksPerSecond;
+                default: return TimeSpan.TicksPerMillisecond;
+            }
+        }
 
         internal static DateTime ToDate(object value) => value as DateTime? ?? DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
     }
@@ -232,16 +235,8 @@ namespace System.Data.SqlServerCe
     {
         public override object Invoke(object[] args)
         {
-            var date = DateDiffFunction.ToDate(args[2]);
             var number = Convert.ToDouble(args[1], CultureInfo.InvariantCulture);
-            switch (((string)args[0]).ToUpperInvariant())
-            {
-                case "DAY": date = date.AddDays(number); break;
-                case "HOUR": date = date.AddHours(number); break;
-                case "MINUTE": date = date.AddMinutes(number); break;
-                case "SECOND": date = date.AddSeconds(number); break;
-                default: date = date.AddMilliseconds(number); break;
-            }
+            var date = DateDiffFunction.ToDate(args[2]).AddMilliseconds(number * (DateDiffFunction.TicksPer(args[0]) / TimeSpan.TicksPerMillisecond));
             return date.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
         }
     }
