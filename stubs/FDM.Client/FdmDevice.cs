@@ -26,7 +26,7 @@ namespace FDM.Client
 
         /// <summary>Switched off, the device answers no call.</summary>
         public bool IsOn { get; set; } = true;
-        public string SerialNumber { get; } = "BFM0100000" + 1;
+        public string SerialNumber { get; } = "BFM01000001";
         /// <summary>Every event the device accepted, in turn: signed POS events, drawer and clock events.</summary>
         public List<object> Received { get; } = new List<object>();
 
